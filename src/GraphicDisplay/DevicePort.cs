@@ -7,7 +7,6 @@ using renriren.Common;
 namespace GraphicDisplay
 {
 
-    public delegate void ProcessFunctionHandler(string line, int queueLength);
     
     public class DevicePort : SerialPorts.CustomPort
     {

@@ -66,6 +66,22 @@ namespace GraphicDisplay
 			MaxUsedID = 0;
 		}
 
+		public DisplayElement( string elementType )
+		{
+			UpdateDisplayElement( elementType , new Point( 0 , 0 ) , 0 , 0 , false , LoopNone , 0 );
+		}
+
+		public DisplayElement( string elementType , Point _location , int _Seq , int _Delay , bool _ClearDisplay , string _LoopControl , int _LoopCount )
+		{
+			UpdateDisplayElement( elementType , _location , _Seq , _Delay , _ClearDisplay , _LoopControl , _LoopCount );
+		}
+
+		// a constructor that takes the base items of another element
+		public DisplayElement( string elementType , DisplayElement de )
+		{
+			UpdateDisplayElement( elementType , de.Location , de.Sequence , de.Delay , de.ClearDisplay , de.LoopControl , de.LoopCount );
+		}
+
 		private void UpdateDisplayElement( string elementType , Point _location , int _Seq , int _Delay , bool _ClearDisplay , string _LoopControl , int _LoopCount )
 		{
 			ElementType = elementType;
@@ -202,6 +218,18 @@ namespace GraphicDisplay
 			datarow["LocationY"] = Location.Y;
 			datarow["LoopControl"] = LoopControl;
 			datarow["LoopCount"] = LoopCount;
+		}
+
+		public virtual void FillDisplayElementFromRow( System.Data.DataRow dr )
+		{
+			datarow = dr;
+			ID = (short)dr["ID"];
+			Sequence = (short)dr["Sequence"];
+			Delay = (int)dr["Delay"];
+			ClearDisplay = (bool)dr["ClearDisplay"];
+			Location = new Point( (short)dr["LocationX"] , (short)dr["LocationY"] );
+			LoopControl = (string)dr["LoopControl"];
+			LoopCount = (short)dr["LoopCount"];
 		}
 
 		/// <summary>

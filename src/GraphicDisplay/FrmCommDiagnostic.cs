@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows.Forms;
 using renriren.Common;
@@ -270,8 +271,8 @@ namespace GraphicDisplay
 		{
 			// Fills the boxes with empty lines up front, which fixes how many lines
 			// DisplayOnTextBox keeps: 15 errors and 20 data lines.
-			tbError.Lines = new string[15];
-			tbInterface.Lines = new string[20];
+			tbError.Lines = Enumerable.Repeat("", 15).ToArray();
+			tbInterface.Lines = Enumerable.Repeat("", 20).ToArray();
 			// This raises ValueChanged, which copies the value back and resets the count.
 			nUPMaxRes.Value = MaxTransmitCnt;
 		}

@@ -160,6 +160,19 @@ namespace GraphicDisplay
 			    }
 		    }
 	    }
+
+	    /// <summary>
+	    /// Writes the two bytes of value at pos in the machine's byte order (low byte first on x86
+	    /// and Arm).
+	    /// </summary>
+	    public unsafe static void CopyShorttoByteArray(byte[] buf, int pos, ushort value)
+	    {
+		    fixed (byte* pbuf = &buf[0])
+		    {
+			    ushort* ptr = (ushort*)(pbuf + pos);
+			    *ptr = value;
+		    }
+	    }
     }//class ByteArrayManager
 
 

@@ -4,12 +4,10 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data;
 using System.Threading;
-using EclipseLibrary;
 using System.IO;
 using System.Net.Sockets;
 using renriren.StatusBarModel;
 using renriren.Common;
-using renriren.Profile;
 using renriren.Configuration;
 
 

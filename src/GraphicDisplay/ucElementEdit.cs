@@ -469,6 +469,19 @@ namespace GraphicDisplay
         }
 
         /// <summary>
+        /// Save the values in the controls to the Display Element
+        /// </summary>
+        protected virtual void SaveElementFromScreen()
+        {
+            fDisplayElement.Sequence = (int)udSeq.Value;
+            fDisplayElement.Delay = (int)udDelay.Value;
+            fDisplayElement.ClearDisplay = cbClearDisplay.Checked;
+            fDisplayElement.LoopControl = cbLoop.Text;
+            fDisplayElement.LoopCount = (int)nupLoopCnt.Value;
+            fDisplayElement.Location = new Point((int)udLeft.Value, (int)udTop.Value);
+        }
+
+        /// <summary>
         /// Update the loop Fields
         /// </summary>
         protected virtual void UpdateLoopFields(bool RepeatRequired)

@@ -74,6 +74,7 @@ namespace SerialPorts
 
         protected void SetConfiguration(CustomPortConfig config)
         {
+            ComIndex = config.ComPortNr;
             port.Cnfg.Initialize(config.ComPortNr);
             port.Cnfg.BaudRate  = config.BaudRate ;
             port.Cnfg.DataBits = config.Bits;

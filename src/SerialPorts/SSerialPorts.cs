@@ -85,5 +85,14 @@ namespace SerialPorts
     SetBreak=   8 ,
     ClrBreak=   9 ,
   }
+
+  /// <summary>
+  /// The ASCII control codes the display answers with.
+  /// </summary>
+  public enum AsciiTable : byte
+  {
+    ACK = 0x06 ,
+    NAK = 0x15 ,
+  }
 	#endregion
 }
