@@ -33,8 +33,10 @@ namespace ImageSizing {
 			int destHeight = (int) (sourceHeight * nPercent);
 
 			Bitmap bmPhoto = new Bitmap(destWidth, destHeight, PixelFormat.Format32bppArgb);
-			// Copies the source DPI so the result carries the same resolution as the input.
-			bmPhoto.SetResolution(imgPhoto.HorizontalResolution, imgPhoto.VerticalResolution);
+			// Copies the source DPI so the result carries the same resolution as the input; a
+			// source that states none (libgdiplus reads 0) keeps the bitmap's default.
+			if (imgPhoto.HorizontalResolution > 0 && imgPhoto.VerticalResolution > 0)
+				bmPhoto.SetResolution(imgPhoto.HorizontalResolution, imgPhoto.VerticalResolution);
 
 			Graphics grPhoto = Graphics.FromImage(bmPhoto);
 			grPhoto.InterpolationMode = InterpolationMode.HighQualityBicubic;

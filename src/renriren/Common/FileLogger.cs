@@ -22,7 +22,7 @@ namespace renriren.Common
             {
                 string exeName = Application.ExecutablePath;
                 exeName = Path.GetDirectoryName(exeName);
-                this.LogPath = LogPath + exeName + "\\Logs";
+                this.LogPath = Path.Combine(exeName, "Logs");
                 Directory.CreateDirectory(this.LogPath);
                 while (PurgeOldestLogFile()) { }
                 logFile = GetLogFile();
@@ -112,7 +112,7 @@ namespace renriren.Common
         protected FileInfo GetNewLogFile()
         {
             DateTime logTime = DateTime.Now;
-            string format = "{0}\\Log{1}{2:00}{3:00}{4:00}{5:00}.txt";
+            string format = "{0}" + Path.DirectorySeparatorChar + "Log{1}{2:00}{3:00}{4:00}{5:00}.txt";
             string filePath = string.Format(format,
                 this.LogPath, logTime.Year, logTime.Month,
                 logTime.Day, logTime.Hour, logTime.Minute);
