@@ -179,10 +179,6 @@ namespace GraphicDisplay
 				settings.XmlResolver = null;
 				using( XmlReader reader = XmlReader.Create( filename , settings ) )
 					dataSet.ReadXml( reader );
-				// Marks the loaded rows as unchanged so IsChanges reports only edits made after
-				// loading.
-				dataSet.AcceptChanges();
-
 				int t = 0;
 				// Reset again so elements built from rows get IDs from zero; the counter then runs
 				// alongside t.
@@ -210,6 +206,9 @@ namespace GraphicDisplay
 					}
 
 				}
+				// Marks the loaded and renumbered rows as unchanged so IsChanges reports only edits
+				// made after loading.
+				dataSet.AcceptChanges();
 			}
 			catch( Exception exp )
 			{
