@@ -27,9 +27,7 @@ namespace GraphicDisplay.Tests
 		/// </summary>
 		static T Host<T>(Form form, T editPanel) where T : Control
 		{
-			// only one panel edits at a time; the one of an earlier test has gone with its form
-			typeof(ucElementEdit).GetField("fLastElementEdit", System.Reflection.BindingFlags.NonPublic
-				| System.Reflection.BindingFlags.Static).SetValue(null, null);
+			ForgetLastEditPanel();
 			Panel host = new Panel();
 			host.Controls.Add(editPanel);
 			form.Controls.Add(host);

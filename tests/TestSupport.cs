@@ -39,6 +39,14 @@ namespace GraphicDisplay.Tests
 			throw new MissingFieldException(owner.GetType().Name, name);
 		}
 
+		/// <summary>
+		/// Only one panel edits at a time; the one of an earlier test has gone with its form.
+		/// </summary>
+		public static void ForgetLastEditPanel()
+		{
+			typeof(ucElementEdit).GetField("fLastElementEdit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
 		public static string NewFolder()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "gd-" + Guid.NewGuid().ToString("N"));
@@ -73,8 +81,14 @@ namespace GraphicDisplay.Tests
 			return path;
 		}
 
+		/// <summary>
+		/// FileCommands writes the recent files when it is finalized, so earlier tests' ones are
+		/// finalized first.
+		/// </summary>
 		public static void DeleteProfile()
 		{
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			File.Delete(new AMS.Profile.Xml().Name);
 		}
 	}

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using renriren.Common;
+using Xunit;
+using static GraphicDisplay.Tests.TestSupport;
+
+namespace GraphicDisplay.Tests
+{
+	/// <summary>
+	/// The program as its users start it, with DIAG=RESP and COM1 a pseudo-terminal.
+	/// </summary>
+	public class StartTests
+	{
+		static void Click(frmMain main, string menuItem)
+		{
+			Field<MenuItem>(main, menuItem).PerformClick();
+			Application.DoEvents();
+		}
+
+		/// <summary>
+		/// Answers the next message box with Cancel and returns its title.
+		/// </summary>
+		static Func<string> CancelNextMessageBox()
+		{
+			string title = null;
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+				if (box == null) return;
+				timer.Stop();
+				title = box.Text;
+				box.DialogResult = DialogResult.Cancel;
+			};
+			timer.Start();
+			return () => title;
+		}
+
+		[Fact]
+		public void StartedWithDiagRespItConnectsEditsDownloadsAndAsksBeforeClosingAChange()
+		{
+			DeleteProfile();
+			ForgetLastEditPanel();
+			string log = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Logs");
+			using (FarEnd device = new FarEnd(1))
+			{
+				typeof(frmMain).GetField("runParameters", BindingFlags.NonPublic | BindingFlags.Static)
+					.SetValue(null, new[] { "DIAG=RESP" });
+				frmMain main = new frmMain();
+				main.Show();
+				// errors are only logged from here on, so no message box waits for an answer
+				ApplicationLogger.DisplayError = false;
+				DevicePort port = Field<DevicePort>(main, "devicePort");
+				try
+				{
+					Assert.True(Pump(() => main.sbpDeviceStatus.Text == "COM1 : Connection Established"));
+					Assert.True(port.ShowDiagnosicForm);
+					Assert.True(port.EnableSimulationResponse);
+
+					device.Clear();
+					Click(main, "miDownloadAll");
+					Assert.Empty(device.Received);
+					Assert.Contains(Directory.GetFiles(log).Select(File.ReadAllText),
+						text => text.Contains("Unable to execute- port not ready or file not open"));
+
+					Button addText = Field<Button>(main, "btnAddText");
+					Assert.False(addText.Enabled);
+					Click(main, "miNew");
+					Assert.True(addText.Enabled);
+					addText.PerformClick();
+					Field<TextBox>(Field<ucTextElementEdit>(main, "ucTextElementEdit1"), "tbText").Text = "Hi";
+
+					Click(main, "miDownloadAll");
+					Assert.True(Pump(() => device.Received.Length >= 2 + 261 + 2));
+					Assert.Equal(new byte[] { 0x07, 0x0A, 0x08, 0, 0, 0x73 }, device.Received.Take(6).ToArray());
+					Assert.Equal(new byte[] { 0x06, 0x0B }, device.Received.Skip(263).ToArray());
+
+					device.Clear();
+					Click(main, "miDownloadSelected");
+					Assert.True(Pump(() => device.Received.Length >= 12));
+					Assert.Equal(new byte[] { 0x07, 0x45, 0x73, 0, 0, 0, 0, 0, (byte)'H', (byte)'i', 0 }, device.Received.Take(11).ToArray());
+
+					device.Clear();
+					Click(main, "miRunInternal");
+					Click(main, "miStopInternal");
+					Assert.True(Pump(() => device.Received.Length >= 2));
+					Assert.Equal(new byte[] { 0x06, 0x07 }, device.Received.Take(2).ToArray());
+
+					Func<string> asked = CancelNextMessageBox();
+					Click(main, "miClose");
+					Assert.Equal("Configuration Has been modified", asked());
+					Assert.True(Field<renriren.Command.FileCommands>(main, "fileCommands").IsOpen);
+				}
+				finally
+				{
+					Field<ElementStorage>(main, "elementStorage").AcceptChanges();
+					main.Close();
+					Field<Timer>(port, "RXTimer").Stop();
+					DeleteProfile();
+				}
+			}
+		}
+	}
+}
