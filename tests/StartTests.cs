@@ -41,6 +41,50 @@ namespace GraphicDisplay.Tests
 		}
 
 		[Fact]
+		public void MemoryTimerShowsUsageAgainstDeviceMemoryWithAWarningAndAnError()
+		{
+			DeleteProfile();
+			ForgetLastEditPanel();
+			typeof(frmMain).GetField("runParameters", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			frmMain main = new frmMain();
+			main.Show();
+			ElementStorage storage = Field<ElementStorage>(main, "elementStorage");
+			DisplayElementText text = null;
+			MethodInfo tick = typeof(frmMain).GetMethod("UpdateMemoryStatusTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
+			try
+			{
+				Click(main, "miNew");
+				text = (DisplayElementText)storage.CreateNewDisplayElement(DisplayElementText.ElementType);
+				text.Text = new string('x', 500000);
+				tick.Invoke(main, new object[] { null, null });
+				renriren.StatusBarModel.ProgressPanelStores bar = Field<renriren.StatusBarModel.ProgressPanel>(main, "sbpDeviceProgress").panelStores;
+				Assert.Equal("Memory Usage (1Mb)", bar.Text);
+				Assert.Equal(500006, bar.Value);
+				Assert.Equal(1000000, bar.Maximum);
+				Assert.Equal(" ", main.sbpDeviceError.Text);
+
+				// closer to the end than one largest element (33000 bytes)
+				text.Text = new string('x', 1000000 - 33000);
+				tick.Invoke(main, new object[] { null, null });
+				Assert.Equal("Warning - Close to maximum memory usage", main.sbpDeviceError.Text);
+
+				text.Text = new string('x', 1000000);
+				tick.Invoke(main, new object[] { null, null });
+				Assert.Equal("Error - Exceeded maximum memory usage", main.sbpDeviceError.Text);
+			}
+			finally
+			{
+				ApplicationLogger.DisplayError = false;
+				// the edit panel would show the long text
+				if (text != null)
+					text.Text = "";
+				storage.AcceptChanges();
+				main.Close();
+				Field<Timer>(Field<DevicePort>(main, "devicePort"), "RXTimer").Stop();
+			}
+		}
+
+		[Fact]
 		public void StartedWithDiagRespItConnectsEditsDownloadsAndAsksBeforeClosingAChange()
 		{
 			DeleteProfile();
