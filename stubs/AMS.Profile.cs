@@ -43,12 +43,13 @@ namespace AMS.Profile
 		public readonly string Name;
 
 		/// <summary>
-		/// The file is named after the program and sits in its folder.
+		/// The file is named after the program's file, GraphicDisplay.exe.xml, and sits in its
+		/// folder.
 		/// </summary>
 		public Xml()
 		{
 			Name = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-				Path.GetFileNameWithoutExtension(Application.ExecutablePath) + ".xml");
+				Path.GetFileName(Application.ExecutablePath) + ".xml");
 		}
 
 		private XmlDocument Load()
