@@ -129,6 +129,30 @@ namespace GraphicDisplay.Tests
 		}
 
 		[Fact]
+		public void NewElementTakesTheCurrentOnesSettingsAndSitsRightAfterIt()
+		{
+			using (Form form = new Form())
+			{
+				ElementStorage storage = NewStorage(form);
+				DisplayElement first = storage.CreateNewDisplayElement(DisplayElementText.ElementType);
+				first.Delay = 200;
+				first.ClearDisplay = true;
+				first.Location = new Point(1, 2);
+				DisplayElement last = storage.CreateNewDisplayElement(DisplayElementStillImage.ElementType);
+				storage.InitialiseCurrencyPosition(first);
+
+				DisplayElement inserted = storage.CreateNewDisplayElement(DisplayElementAnimatedGIF.ElementType);
+
+				Assert.Equal(new[] { 1, 2, 3 }, new[] { first.Sequence, inserted.Sequence, last.Sequence });
+				Assert.Equal((short)3, last.datarow["Sequence"]);
+				Assert.Equal(200, inserted.Delay);
+				Assert.True(inserted.ClearDisplay);
+				Assert.Equal(new Point(1, 2), inserted.Location);
+				Assert.Same(inserted, storage.CurrentDisplayElement());
+			}
+		}
+
+		[Fact]
 		public void DeleteRemovesTheCurrentElementFromGridAndList()
 		{
 			using (Form form = new Form())
