@@ -15,9 +15,9 @@ namespace GraphicDisplay.Tests
 		const byte ACK = 0x06, NAK = 0x15;
 
 		/// <summary>
-		/// Opens the port on COM7 and answers Lock Baud from the far end.
+		/// Opens the port on COM7 as frmMain does; the far end receives Lock Baud.
 		/// </summary>
-		static DevicePort Connect(Form form, FarEnd device, bool simulate)
+		static DevicePort Open(Form form, FarEnd device, bool simulate)
 		{
 			form.Show();
 			DevicePort port = new DevicePort(form);
@@ -27,6 +27,15 @@ namespace GraphicDisplay.Tests
 			port.Open(config);
 			Assert.True(Pump(() => device.Received.Length > 0));
 			Assert.Equal(new byte[] { 0x55 }, device.Received);
+			return port;
+		}
+
+		/// <summary>
+		/// Opens the port and answers Lock Baud from the far end.
+		/// </summary>
+		static DevicePort Connect(Form form, FarEnd device, bool simulate)
+		{
+			DevicePort port = Open(form, device, simulate);
 			if (!simulate)
 				device.Write(ACK);
 			Assert.True(Pump(() => port.IsReadyToDownload));
@@ -47,15 +56,8 @@ namespace GraphicDisplay.Tests
 			using (Form form = new Form())
 			{
 				string status = "";
-				form.Show();
-				DevicePort port = new DevicePort(form);
+				DevicePort port = Open(form, device, false);
 				port.OnLineStatus += delegate(string line) { status = line; };
-				port.EnableSimulationResponse = false;
-				CustomPortConfig config = new CustomPortConfig("Link", port);
-				config.ComPortNr = 7;
-				port.Open(config);
-				Assert.True(Pump(() => device.Received.Length > 0));
-				Assert.Equal(0x55, device.Received[0]);
 				Assert.False(port.IsReadyToDownload);
 
 				device.Write(ACK);

@@ -82,12 +82,6 @@ namespace GraphicDisplay.Tests
 			return dialog;
 		}
 
-		static void Invoke(object owner, string method, params object[] arguments)
-		{
-			owner.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic
-				| System.Reflection.BindingFlags.Instance).Invoke(owner, arguments);
-		}
-
 		[Fact]
 		public void ReopenListsTheFiveNewestFilesAfterARestartAndOpensTheOneChosen()
 		{

@@ -21,6 +21,14 @@ namespace GraphicDisplay.Tests
 		}
 
 		/// <summary>
+		/// The arguments Main hands to the form's constructor.
+		/// </summary>
+		static void StartArguments(string[] arguments)
+		{
+			typeof(frmMain).GetField("runParameters", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, arguments);
+		}
+
+		/// <summary>
 		/// Answers the next message box with Cancel and returns its title.
 		/// </summary>
 		static Func<string> CancelNextMessageBox()
@@ -45,18 +53,17 @@ namespace GraphicDisplay.Tests
 		{
 			DeleteProfile();
 			ForgetLastEditPanel();
-			typeof(frmMain).GetField("runParameters", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			StartArguments(null);
 			frmMain main = new frmMain();
 			main.Show();
 			ElementStorage storage = Field<ElementStorage>(main, "elementStorage");
 			DisplayElementText text = null;
-			MethodInfo tick = typeof(frmMain).GetMethod("UpdateMemoryStatusTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
 			try
 			{
 				Click(main, "miNew");
 				text = (DisplayElementText)storage.CreateNewDisplayElement(DisplayElementText.ElementType);
 				text.Text = new string('x', 500000);
-				tick.Invoke(main, new object[] { null, null });
+				Invoke(main, "UpdateMemoryStatusTimer_Tick", null, null);
 				renriren.StatusBarModel.ProgressPanelStores bar = Field<renriren.StatusBarModel.ProgressPanel>(main, "sbpDeviceProgress").panelStores;
 				Assert.Equal("Memory Usage (1Mb)", bar.Text);
 				Assert.Equal(500006, bar.Value);
@@ -65,11 +72,11 @@ namespace GraphicDisplay.Tests
 
 				// closer to the end than one largest element (33000 bytes)
 				text.Text = new string('x', 1000000 - 33000);
-				tick.Invoke(main, new object[] { null, null });
+				Invoke(main, "UpdateMemoryStatusTimer_Tick", null, null);
 				Assert.Equal("Warning - Close to maximum memory usage", main.sbpDeviceError.Text);
 
 				text.Text = new string('x', 1000000);
-				tick.Invoke(main, new object[] { null, null });
+				Invoke(main, "UpdateMemoryStatusTimer_Tick", null, null);
 				Assert.Equal("Error - Exceeded maximum memory usage", main.sbpDeviceError.Text);
 			}
 			finally
@@ -92,8 +99,7 @@ namespace GraphicDisplay.Tests
 			string log = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Logs");
 			using (FarEnd device = new FarEnd(1))
 			{
-				typeof(frmMain).GetField("runParameters", BindingFlags.NonPublic | BindingFlags.Static)
-					.SetValue(null, new[] { "DIAG=RESP" });
+				StartArguments(new[] { "DIAG=RESP" });
 				frmMain main = new frmMain();
 				main.Show();
 				// errors are only logged from here on, so no message box waits for an answer

@@ -39,6 +39,11 @@ namespace GraphicDisplay.Tests
 			throw new MissingFieldException(owner.GetType().Name, name);
 		}
 
+		public static void Invoke(object owner, string method, params object[] arguments)
+		{
+			owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
+		}
+
 		/// <summary>
 		/// Only one panel edits at a time; the one of an earlier test has gone with its form.
 		/// </summary>
