@@ -171,6 +171,27 @@ namespace GraphicDisplay.Tests
 		}
 
 		[Fact]
+		public void DeletingAnOpenedElementIsAChangeAndTheSavedFileLosesIt()
+		{
+			string file = Path.Combine(NewFolder(), "sequence.cfg");
+			using (Form form = new Form())
+			{
+				ElementStorage storage = NewStorage(form);
+				storage.CreateNewDisplayElement(DisplayElementText.ElementType);
+				storage.CreateNewDisplayElement(DisplayElementStillImage.ElementType);
+				storage.SaveXMLFile(file);
+				storage.LoadXMLFile(file);
+
+				storage.DeleteRow();
+				Assert.True(storage.IsChanges());
+				storage.SaveXMLFile(file);
+				storage.LoadXMLFile(file);
+
+				Assert.Equal(new object[] { DisplayElementStillImage.ElementType }, storage.dataView.Cast<DataRowView>().Select(row => row["Type"]));
+			}
+		}
+
+		[Fact]
 		public void SavedSequenceOpensWithTheSameRowsRenumberedAndSkipsABadRow()
 		{
 			string folder = NewFolder();

@@ -92,6 +92,49 @@ namespace GraphicDisplay.Tests
 		}
 
 		[Fact]
+		public void AfterOpenAnyRowOfTheGridCanBeShownAndDeleted()
+		{
+			DeleteProfile();
+			ForgetLastEditPanel();
+			StartArguments(null);
+			string file = Path.Combine(NewFolder(), "three.cfg");
+			frmMain main = new frmMain();
+			main.Show();
+			ElementStorage storage = Field<ElementStorage>(main, "elementStorage");
+			try
+			{
+				Click(main, "miNew");
+				TextBox text = Field<TextBox>(Field<ucTextElementEdit>(main, "ucTextElementEdit1"), "tbText");
+				foreach (string word in new[] { "one", "two", "three" })
+				{
+					Field<Button>(main, "btnAddText").PerformClick();
+					text.Text = word;
+				}
+				renriren.Command.FileCommands files = Field<renriren.Command.FileCommands>(main, "fileCommands");
+				files.DoSave(file);
+				Click(main, "miClose");
+				files.DoOpen(file);
+				Application.DoEvents();
+
+				Field<DataGrid>(main, "dataGrid1").CurrentRowIndex = 2;
+				Application.DoEvents();
+				Assert.Equal("three", ((DisplayElementText)storage.CurrentDisplayElement()).Text);
+				Assert.Equal("three", text.Text);
+
+				Field<Button>(main, "btnDelete").PerformClick();
+				Assert.Equal(new[] { "one", "two" }, storage.dataView.Cast<System.Data.DataRowView>().Select(row => (string)row["Desc"]));
+			}
+			finally
+			{
+				ApplicationLogger.DisplayError = false;
+				storage.AcceptChanges();
+				main.Close();
+				Field<Timer>(Field<DevicePort>(main, "devicePort"), "RXTimer").Stop();
+				DeleteProfile();
+			}
+		}
+
+		[Fact]
 		public void StartedWithDiagRespItConnectsEditsDownloadsAndAsksBeforeClosingAChange()
 		{
 			DeleteProfile();

@@ -143,6 +143,9 @@ namespace GraphicDisplay
 			dataSet.Tables.Add( ElementTable );
 			CreateTableSchema( ElementTable );
 			ElementView = new DataView( ElementTable );
+			// Elements go into the table directly; a view that allows new rows lets Mono's
+			// read-only DataGrid start an edit on an empty list, which throws.
+			ElementView.AllowNew = false;
 		}
 
 		private DisplayElement CreateDisplayElement( DataRow dr )
@@ -390,8 +393,9 @@ namespace GraphicDisplay
 		}
 
 		/// <summary>
-		/// Removes the current element from both the list and the table; a row with no matching
-		/// element is still removed from the table.
+		/// Removes the current element from the list and deletes its row from the table; a row with
+		/// no matching element is still deleted. A row added since the last save goes at once, a
+		/// loaded or saved one stays marked deleted until the next save, so IsChanges sees it.
 		/// </summary>
 		public void DeleteRow()
 		{
@@ -404,7 +408,7 @@ namespace GraphicDisplay
 				if( index > -1 )
 					ElementList.RemoveAt( index );
 
-				ElementTable.Rows.Remove( dr );
+				dr.Delete();
 			}
 		}
 

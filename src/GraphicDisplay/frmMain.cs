@@ -702,6 +702,9 @@ namespace GraphicDisplay
 			this.elementStorage.currencyManager.PositionChanged -= new System.EventHandler(this.Position_Changed);
 			try
 			{			
+				// Mono's DataGrid locks its current cell when its list goes from empty to one row
+				// while bound, so the grid is detached while the element is added.
+				dataGrid1.DataSource = null;
 				DisplayElement displayElement = elementStorage.CreateNewDisplayElement(ElementType);
 				DisplayCurrentElement();
 			}
@@ -709,6 +712,7 @@ namespace GraphicDisplay
 			{
                 ApplicationLogger.ErrorShow(this, "", ex.Message);
 			}
+			RefreshScreenConfigs();
 			this.elementStorage.currencyManager.PositionChanged += new System.EventHandler(this.Position_Changed);
 		}
 
@@ -747,6 +751,9 @@ namespace GraphicDisplay
 				// The handler is detached before loading and re-attached after the catch, so it is
 				// attached exactly once whether or not the load throws.
 				this.elementStorage.currencyManager.PositionChanged -= new System.EventHandler(this.Position_Changed);
+				// Mono's DataGrid locks its current cell when its list goes from empty to one row
+				// while bound, so the grid is detached while the file is loaded.
+				dataGrid1.DataSource = null;
 				elementStorage.LoadXMLFile(filename);
 				this.Text = filename;
 			}
@@ -756,6 +763,7 @@ namespace GraphicDisplay
 				UpdateFormStatus(false);
 				accept = false;
 			}
+			RefreshScreenConfigs();
 			// These run even after a failed load, so the edit buttons end up enabled although the
 			// catch has just disabled them.
 			DisplayCurrentElement();

@@ -493,6 +493,9 @@ namespace GraphicDisplay
             // A loop control text not in the list gives -1, which clears the selection.
             int i = cbLoop.FindString(fDisplayElement.LoopControl);
             cbLoop.SelectedIndex = i;
+            // Mono keeps the box's old text when the selection is cleared; Windows empties it.
+            if (i < 0)
+                cbLoop.Text = "";
             // The count is shown only for the second and fourth entries, LoopStart and LoopRepeat.
             nupLoopCnt.Visible = (i == 1) || (i == 3);
 
