@@ -110,6 +110,7 @@ namespace GraphicDisplay.Tests
 					Field<Button>(main, "btnAddText").PerformClick();
 					text.Text = word;
 				}
+				Assert.Equal(2, Field<DataGrid>(main, "dataGrid1").CurrentRowIndex);
 				renriren.Command.FileCommands files = Field<renriren.Command.FileCommands>(main, "fileCommands");
 				files.DoSave(file);
 				Click(main, "miClose");

@@ -713,6 +713,8 @@ namespace GraphicDisplay
                 ApplicationLogger.ErrorShow(this, "", ex.Message);
 			}
 			RefreshScreenConfigs();
+			// The grid bound again marks its first row; it is moved to the new element.
+			dataGrid1.CurrentRowIndex = this.elementStorage.currencyManager.Position;
 			this.elementStorage.currencyManager.PositionChanged += new System.EventHandler(this.Position_Changed);
 		}
 
