@@ -106,7 +106,7 @@ namespace GraphicDisplay.Tests
 			using (Form form = new Form())
 			{
 				string gif = Path.Combine(NewFolder(), "moving.gif");
-				Run("ffmpeg", "-v error -f lavfi -i testsrc=duration=1:size=80x60:rate=4 \"" + gif + "\"");
+				Run("ffmpeg", "-v error -f lavfi -i testsrc=duration=1:size=80x60:rate=4 -vf \"split[a][b];[a]palettegen=max_colors=16[p];[b][p]paletteuse\" \"" + gif + "\"");
 				ElementStorage storage = NewStorage(form);
 				ucAnimatedImage panel = Host(form, new ucAnimatedImage());
 				DisplayElementAnimatedGIF animated = (DisplayElementAnimatedGIF)storage.CreateNewDisplayElement(DisplayElementAnimatedGIF.ElementType);

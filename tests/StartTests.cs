@@ -124,6 +124,9 @@ namespace GraphicDisplay.Tests
 
 				Field<Button>(main, "btnDelete").PerformClick();
 				Assert.Equal(new[] { "one", "two" }, storage.dataView.Cast<System.Data.DataRowView>().Select(row => (string)row["Desc"]));
+				Field<DataGrid>(main, "dataGrid1").CurrentRowIndex = 0;
+				Application.DoEvents();
+				Assert.Equal("one", text.Text);
 			}
 			finally
 			{

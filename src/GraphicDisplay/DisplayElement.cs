@@ -635,9 +635,10 @@ namespace GraphicDisplay
 					System.Drawing.Imaging.FrameDimension fr = new System.Drawing.Imaging.FrameDimension( fOriginalImage.FrameDimensionsList[ 0 ] );
 					fOriginalImage.SelectActiveFrame( fr , frameNr );
 					// The chosen frame is copied to a new bitmap through a stream so it stands
-					// apart from the active-frame state of the original.
+					// apart from the active-frame state of the original. PNG, not BMP: Mono's GDI+
+					// cannot read back the BMP it writes for a palette of fewer than 256 colours.
 					System.IO.MemoryStream ms = new System.IO.MemoryStream();
-					fOriginalImage.Save( ms , System.Drawing.Imaging.ImageFormat.Bmp );
+					fOriginalImage.Save( ms , System.Drawing.Imaging.ImageFormat.Png );
 					System.Drawing.Image fImage = System.Drawing.Image.FromStream( ms );
 					return fImage;
 				}

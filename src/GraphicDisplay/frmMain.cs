@@ -688,7 +688,13 @@ namespace GraphicDisplay
 		private void btnDelete_Click(object sender, System.EventArgs e)
 		{
 			ClearElementDisplay();
+			// Mono's DataGrid keeps its current cell past its rows when the last row goes while
+			// bound, so the grid is detached while the element is deleted.
+			dataGrid1.DataSource = null;
 			elementStorage.DeleteRow();
+			RefreshScreenConfigs();
+			if (this.elementStorage.currencyManager.Position != -1)
+				dataGrid1.CurrentRowIndex = this.elementStorage.currencyManager.Position;
 			DisplayCurrentElement();
 		}
 
