@@ -21,7 +21,6 @@ namespace GraphicDisplay.Tests
 			{
 				using (Form form = new Form())
 				{
-					ForgetLastEditPanel();
 					Panel host = new Panel();
 					ucMovieDE panel = new ucMovieDE();
 					host.Controls.Add(panel);
@@ -41,6 +40,14 @@ namespace GraphicDisplay.Tests
 						Assert.Equal(new byte[] { 0x49, 0, 0, 128, 96, 16 }, stream.Skip(i * frame).Take(6).ToArray());
 					// the frames are taken at different times of the movie
 					Assert.NotEqual(stream.Skip(6).Take(frame - 9), stream.Skip(5 * frame + 6).Take(frame - 9));
+
+					// a clip shorter than a second gives a frame for each delay in it
+					string clip = Path.Combine(folder, "clip.avi");
+					Run("ffmpeg", "-v error -f lavfi -i testsrc=duration=0.5:size=320x240:rate=10 \"" + clip + "\"");
+					element.Delay = 250;
+					element.ImageFileName = clip;
+					element.LoadDynamicStores(true);
+					Assert.Equal(2, element.GetFrameCount());
 
 					element.ImageFileName = movie + ".txt";
 					File.WriteAllText(element.ImageFileName, "no movie");

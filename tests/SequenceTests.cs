@@ -27,7 +27,6 @@ namespace GraphicDisplay.Tests
 		/// </summary>
 		static T Host<T>(Form form, T editPanel) where T : Control
 		{
-			ForgetLastEditPanel();
 			Panel host = new Panel();
 			host.Controls.Add(editPanel);
 			form.Controls.Add(host);
@@ -45,6 +44,12 @@ namespace GraphicDisplay.Tests
 		[Fact]
 		public void TextTypedColouredMovedAndLoopedShowsInTheRowAndTheByteStream()
 		{
+			// the panel of a form that has closed no longer takes part
+			using (Form earlier = new Form())
+			{
+				Host(earlier, new ucTextElementEdit());
+				NewStorage(earlier).CreateNewDisplayElement(DisplayElementText.ElementType).EditDisplay();
+			}
 			using (Form form = new Form())
 			{
 				ElementStorage storage = NewStorage(form);
@@ -70,6 +75,16 @@ namespace GraphicDisplay.Tests
 				Assert.Equal("13", Field<TextBox>(panel, "tbMemory").Text);
 				Assert.Equal(new byte[] { 0x45, 0x0D, 3, 0x73, 2, 1, 0, 0x00, 0xF8, (byte)'H', (byte)'i', 0, 0x04, 100, 0 },
 					Stream(text));
+
+				// 22 characters a line: the second line's text is not drawn on the first
+				Field<TextBox>(panel, "tbText").Text = new string('i', 22) + new string('W', 20);
+				using (Bitmap preview = new Bitmap(400, 40))
+				{
+					using (Graphics g = Graphics.FromImage(preview))
+						Invoke(panel, "pnlFormattedImage_Paint", null, new PaintEventArgs(g, new Rectangle(0, 0, 400, 40)));
+					Color background = preview.GetPixel(399, 0);
+					Assert.All(Enumerable.Range(120, 280), x => Assert.Equal(background, preview.GetPixel(x, 10)));
+				}
 			}
 		}
 
@@ -97,6 +112,13 @@ namespace GraphicDisplay.Tests
 				Assert.Equal(6 + 64 * 48, stream.Length);
 				Assert.Equal(0xE0, stream[6]);
 				Assert.Equal((6 + 64 * 48 + 2).ToString(), Field<TextBox>(panel, "tbMemory").Text);
+				Assert.Equal(stream, Stream(image));
+
+				// a file that does not load leaves no name, and another can be chosen after it
+				image.ImageFileName = picture + ".missing";
+				image.LoadDynamicStores(true);
+				Assert.Equal("", image.ImageFileName);
+				image.ImageFileName = picture;
 			}
 		}
 
@@ -116,6 +138,11 @@ namespace GraphicDisplay.Tests
 
 				Assert.Equal("4", Field<TextBox>(panel, "tbFrameCnt").Text);
 				Assert.Contains(DisplayElement.LoopRepeat, Field<ComboBox>(panel, "cbLoop").Items.Cast<string>());
+				// a repeat takes the loop start and the loop end
+				int[] sizes = new[] { DisplayElement.LoopNone, DisplayElement.LoopStart, DisplayElement.LoopEnd, DisplayElement.LoopRepeat }
+					.Select(loop => { animated.LoopControl = loop; return animated.ElementSize(); }).ToArray();
+				Assert.Equal(sizes[1] + sizes[2] - sizes[0], sizes[3]);
+				animated.LoopControl = DisplayElement.LoopNone;
 				byte[] stream = Stream(animated);
 				// each frame: 128 x 96 pixels at two bytes, its header, then a 3-byte delay
 				int frame = 6 + 128 * 96 * 2 + 3;

@@ -52,7 +52,6 @@ namespace GraphicDisplay.Tests
 		public void MemoryTimerShowsUsageAgainstDeviceMemoryWithAWarningAndAnError()
 		{
 			DeleteProfile();
-			ForgetLastEditPanel();
 			StartArguments(null);
 			frmMain main = new frmMain();
 			main.Show();
@@ -69,6 +68,17 @@ namespace GraphicDisplay.Tests
 				Assert.Equal(500006, bar.Value);
 				Assert.Equal(1000000, bar.Maximum);
 				Assert.Equal(" ", main.sbpDeviceError.Text);
+
+				// a bar whose range starts above zero is empty at its minimum
+				bar.Minimum = bar.Value;
+				using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(250, 20))
+				{
+					using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image))
+						Invoke(Field<renriren.StatusBarModel.ProgressPanel>(main, "sbpDeviceProgress"), "DrawItem", Field<StatusBar>(main, "statusBar"),
+							new StatusBarDrawItemEventArgs(g, main.Font, new System.Drawing.Rectangle(0, 0, 250, 20), 0, DrawItemState.None, null));
+					Assert.NotEqual(System.Drawing.Color.Red.ToArgb(), image.GetPixel(140, 10).ToArgb());
+				}
+				bar.Minimum = 0;
 
 				// closer to the end than one largest element (33000 bytes)
 				text.Text = new string('x', 1000000 - 33000);
@@ -95,7 +105,6 @@ namespace GraphicDisplay.Tests
 		public void AfterOpenAnyRowOfTheGridCanBeShownAndDeleted()
 		{
 			DeleteProfile();
-			ForgetLastEditPanel();
 			StartArguments(null);
 			string file = Path.Combine(NewFolder(), "three.cfg");
 			frmMain main = new frmMain();
@@ -142,7 +151,6 @@ namespace GraphicDisplay.Tests
 		public void StartedWithDiagRespItConnectsEditsDownloadsAndAsksBeforeClosingAChange()
 		{
 			DeleteProfile();
-			ForgetLastEditPanel();
 			string log = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Logs");
 			using (FarEnd device = new FarEnd(1))
 			{
@@ -186,6 +194,15 @@ namespace GraphicDisplay.Tests
 					Click(main, "miStopInternal");
 					Assert.True(Pump(() => device.Received.Length >= 2));
 					Assert.Equal(new byte[] { 0x06, 0x07 }, device.Received.Take(2).ToArray());
+
+					// a set too large for the device memory leaves the device as it was
+					DisplayElementText element = (DisplayElementText)Field<ElementStorage>(main, "elementStorage").CurrentDisplayElement();
+					addText.PerformClick();
+					element.Text = new string('x', 1100000);
+					device.Clear();
+					Click(main, "miDownloadAll");
+					Assert.False(Pump(() => device.Received.Length > 0, 1000));
+					element.Text = "Hi";
 
 					Func<string> asked = CancelNextMessageBox();
 					Click(main, "miClose");

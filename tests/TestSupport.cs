@@ -44,14 +44,6 @@ namespace GraphicDisplay.Tests
 			owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
 		}
 
-		/// <summary>
-		/// Only one panel edits at a time; the one of an earlier test has gone with its form.
-		/// </summary>
-		public static void ForgetLastEditPanel()
-		{
-			typeof(ucElementEdit).GetField("fLastElementEdit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
-
 		public static string NewFolder()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "gd-" + Guid.NewGuid().ToString("N"));

@@ -109,17 +109,17 @@ namespace GraphicDisplay
 
 		/// <summary>
 		/// Adds one byte for a clear, two for a loop start and one for a loop end on top of the
-		/// graphic size.
+		/// graphic size; a repeat has both a loop start and a loop end.
 		/// </summary>
 		protected int ElementSize( int size )
 		{
 			if( ClearDisplay )
 				size += SingleByteCodeItem.FrameLength;
 
-			if( LoopControl == LoopStart )
+			if( LoopControl == LoopStart | LoopControl == LoopRepeat )
 				size += StartLoopItem.FrameLength;
 
-			if( LoopControl == LoopEnd )
+			if( LoopControl == LoopEnd | LoopControl == LoopRepeat )
 				size += SingleByteCodeItem.FrameLength;
 		
 			return size;
@@ -567,9 +567,8 @@ namespace GraphicDisplay
 				catch( System.Exception e )
 				{
 					ApplicationLogger.ErrorShow( this , ImageFileName , "Unable to load Image File", e );
-					// On failure the name becomes null, not empty; ToString and the row then carry
-					// null.
-					fImageFileName = null;
+					// On failure the name becomes empty, as for a movie, so it can be set again.
+					fImageFileName = "";
 					fOriginalImage = null;
 				}
 			}
@@ -593,8 +592,8 @@ namespace GraphicDisplay
 		
 		public override System.Drawing.Image GetFrameImage( System.Int32 frameNr )
 		{
-			// a still image has a single frame
-			return fOriginalImage;
+			// a still image has a single frame; a copy, since the caller disposes the frame it gets
+			return fOriginalImage == null ? null : new System.Drawing.Bitmap( fOriginalImage );
 		}
 	}
 
@@ -655,7 +654,7 @@ namespace GraphicDisplay
 	{
 		public static readonly string ElementType = "Movie";
 		private DexterLib.MediaDetClass MediaDet = null;
-		protected System.Int32 fStreamLength = 0;
+		protected double fStreamLength = 0;
 
 		protected System.Int32 FileNameCnt = 0;
 
@@ -683,6 +682,8 @@ namespace GraphicDisplay
 
 			// Reset before opening so a failed open leaves a zero length rather than the old one.
 			fStreamLength = 0;
+			if( fDisplayImage != null )
+				fDisplayImage.Dispose();
 			fDisplayImage = null;
 
 			if( fImageFileName.Length > 0 )
@@ -690,7 +691,7 @@ namespace GraphicDisplay
 				try
 				{
 					MediaDet.Filename = fImageFileName;
-					fStreamLength = (System.Int32)MediaDet.StreamLength;
+					fStreamLength = MediaDet.StreamLength;
 
 					if( ForScreenDisplay ) fDisplayImage = GetFrameImage( 0 );
 				}
@@ -747,18 +748,19 @@ namespace GraphicDisplay
 				// use the movie files interally as single frame BMP files
 				string fFileName;
 
-				// Frames rotate through a small set of file names so an image still open from an
-				// earlier call is less likely to block the delete.
+				// Frames rotate through a small set of file names in the temporary folder, and each
+				// frame is copied out of its file so no image keeps the file open.
 				if( FileNameCnt++ > 3 )
 				{
 					FileNameCnt = 0;
 				}
-				fFileName = string.Format( "\\Movie{0}.bmp" , FileNameCnt );
+				fFileName = System.IO.Path.Combine( System.IO.Path.GetTempPath() , string.Format( "Movie{0}.bmp" , FileNameCnt ) );
 				System.IO.File.Delete( fFileName );
 
 				// Frames are always grabbed at 320x240 and resized later by ResizeImage.
 				MediaDet.WriteBitmapBits( (double)time , 320 , 240 , fFileName );
-				return System.Drawing.Image.FromFile( fFileName );
+				using( System.Drawing.Image frame = System.Drawing.Image.FromFile( fFileName ) )
+					return new System.Drawing.Bitmap( frame );
 			}
 			
 			return null;

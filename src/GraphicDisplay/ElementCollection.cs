@@ -23,7 +23,7 @@ namespace GraphicDisplay
 		{ 
 			get
 			{
-				return base[ index ] as DisplayElement;
+				return GetByIndex( index ) as DisplayElement;
 			}
 		}
 		/// <summary>

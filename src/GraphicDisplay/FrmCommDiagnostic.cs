@@ -132,6 +132,7 @@ namespace GraphicDisplay
 			this.btSingleResponse.TabIndex = 8;
 			this.btSingleResponse.Text = "Respond";
 			this.btSingleResponse.Click += new System.EventHandler(this.btSingleResponse_Click);
+			this.btSingleResponse.Enabled = false;
 			// 
 			// cbAutoRespond
 			// 

@@ -199,11 +199,14 @@ namespace GraphicDisplay
 
             // Width and Height stay zero when there is no image; sizes above 255 wrap when cast to
             // byte.
-            if (element.DisplayImage != null)
+            Image displayImage = element.DisplayImage;
+            if (displayImage != null)
             {
-                Bitmap tmp = new Bitmap (element.DisplayImage );
+                Bitmap tmp = new Bitmap (displayImage );
                 Width = (byte )(tmp.Width);
                 Height  = (byte)(tmp.Height );
+                tmp.Dispose();
+                displayImage.Dispose();
             }
         }
 
@@ -253,14 +256,10 @@ namespace GraphicDisplay
         {
             try
             {
-                Image img = element.GetFrameImage(frameNr);
-                Image resImage = element.ResizeImage(img);
-                Bitmap image = new Bitmap(resImage);
-                GetByteStreamForSelectedImageFrame(image, buf, start, ref len);
-
-                image.Dispose(); 
-                img.Dispose();
-                resImage.Dispose();
+                using (Image img = element.GetFrameImage(frameNr))
+                using (Image resImage = element.ResizeImage(img))
+                using (Bitmap image = new Bitmap(resImage))
+                    GetByteStreamForSelectedImageFrame(image, buf, start, ref len);
             }
             catch (System.Exception e )
             {

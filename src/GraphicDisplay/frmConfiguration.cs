@@ -227,6 +227,7 @@ namespace GraphicDisplay
 				frmC.ShowDialog();
 			}
 			catch{}
+			frmC.Dispose();
 		}
 
 		private void RefreshScreen()

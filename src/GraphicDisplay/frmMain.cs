@@ -772,10 +772,9 @@ namespace GraphicDisplay
 				accept = false;
 			}
 			RefreshScreenConfigs();
-			// These run even after a failed load, so the edit buttons end up enabled although the
-			// catch has just disabled them.
+			// These run even after a failed load; the edit buttons stay disabled then.
 			DisplayCurrentElement();
-			UpdateFormStatus(true);
+			UpdateFormStatus(accept);
 			this.elementStorage.currencyManager.PositionChanged += new System.EventHandler(this.Position_Changed);
         }
 
@@ -814,8 +813,8 @@ namespace GraphicDisplay
 
         #region Handle Download of frames
         /// <summary>
-        /// The order is: stop the device's built-in program, bulk erase, send each page, then start
-        /// the built-in program again. The pages are built from every element in Sequence order.
+        /// The pages are built from every element in Sequence order and must fit the device; then:
+        /// stop the device's built-in program, bulk erase, send each page, start it again.
         /// </summary>
         private void miDownloadAll_Click(object sender, EventArgs e)
         {
@@ -835,13 +834,6 @@ namespace GraphicDisplay
             {
                 UpdateMemoryStatusTimer.Enabled = false;
                 IFrameCommand iFrameItem;
-
-                // Download all as binary
-                iFrameItem = new RunExternalCodeItem();
-                devicePort.TransmitCmd(new IFrameTXItem(iFrameItem));
-
-                iFrameItem = new BulkEraseCodeItem();
-                devicePort.TransmitCmd(new IFrameTXItem(iFrameItem));
 
                 // Get the element data views (sorted by sequence)
                 DataView dataView = new DataView(elementStorage.dataTable);
@@ -863,13 +855,20 @@ namespace GraphicDisplay
                 }
                 Buff.CompleteBuffer();
 
-                // This check comes after the device has already been erased, so a set that is too
-                // large leaves the device with no pages and its built-in program not restarted.
+                // The check comes before the device is stopped and erased, so a set that is too
+                // large leaves the device as it was.
                 if (!Buff.DoesPagesFitInDeviceMem(config.MemorySizeInMegs))
                 {
                     ApplicationLogger.ErrorShow(this, "", "To many Images to download for Device");
                     return;
                 }
+
+                // Download all as binary
+                iFrameItem = new RunExternalCodeItem();
+                devicePort.TransmitCmd(new IFrameTXItem(iFrameItem));
+
+                iFrameItem = new BulkEraseCodeItem();
+                devicePort.TransmitCmd(new IFrameTXItem(iFrameItem));
 
                 for (int j = 0; j < Buff.PageCount; j++)
                 {

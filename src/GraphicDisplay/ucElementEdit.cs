@@ -67,6 +67,9 @@ namespace GraphicDisplay
                 {
                     components.Dispose();
                 }
+                // A disposed panel has left its parent, so it must not be the one cleared next.
+                if (fLastElementEdit == this)
+                    fLastElementEdit = null;
             }
             base.Dispose(disposing);
         }

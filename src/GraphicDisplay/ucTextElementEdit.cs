@@ -209,8 +209,8 @@ namespace GraphicDisplay
 			while (text.Length > 0)
 			{
 				// Positions are character cells scaled by FontWidth and FontHeight. Each pass
-				// draws the remaining text from its start position.
-				e.Graphics.DrawString(text, f, brush, x * elt.FontWidth, y *elt.FontHeight);
+				// draws one line of the remaining text from its start position.
+				e.Graphics.DrawString(text.Substring(0, Math.Min(text.Length, elt.MaxCharsInLine)), f, brush, x * elt.FontWidth, y *elt.FontHeight);
 				// Stopping here keeps Substring inside the string. For example, with 20 chars per
 				// line, 45 chars draw from (x,y), then from column 0 on rows y+1 and y+2. Empty
 				// text skips the loop and leaves only the cleared background.

@@ -231,7 +231,7 @@ namespace SerialPorts
                 {
                     // The configured port is preselected when available. While already open it is
                     // listed even when the probe reports it unavailable, since an open port may
-                    // not show as available. portIndex is computed but not applied to the list.
+                    // not show as available.
                     if (!FoundPort & (portNr == i))
                         portIndex = PortList.Items.Count;
 
@@ -243,7 +243,7 @@ namespace SerialPorts
                     PortList.Items.Add(portName );
                 }
             }
-
+            PortList.SelectedIndex = portIndex;
 
         }
 

@@ -50,8 +50,8 @@ namespace renriren.Common
                 using (StreamWriter w = logFile.AppendText())
                 {
                     string format = "{0},{1},{2},{3},{4},{5},{6}";
-                    // hh is the 12-hour clock hour.
-                    string str = string.Format(format, now.ToString("yy/MM/dd hh:mm:ss:ff"),
+                    // HH is the 24-hour clock hour.
+                    string str = string.Format(format, now.ToString("yy/MM/dd HH:mm:ss:ff"),
                         level.ToString(), ClassName, MethodName, ItemID, UserMessage, exceptMessage);
                     w.WriteLine(str);
                 }
@@ -105,17 +105,17 @@ namespace renriren.Common
             return true;
         }
         /// <summary>
-        /// The name holds year, then month, day, hour and minute as two digits each. A second file
-        /// made in the same minute gets the same name. Writing a line creates the file at once so
-        /// its creation time counts in the searches.
+        /// The name holds year, then month, day, hour, minute and second as two digits each. A
+        /// second file made in the same second gets the same name. Writing a line creates the file
+        /// at once so its creation time counts in the searches.
         /// </summary>
         protected FileInfo GetNewLogFile()
         {
             DateTime logTime = DateTime.Now;
-            string format = "{0}" + Path.DirectorySeparatorChar + "Log{1}{2:00}{3:00}{4:00}{5:00}.txt";
+            string format = "{0}" + Path.DirectorySeparatorChar + "Log{1}{2:00}{3:00}{4:00}{5:00}{6:00}.txt";
             string filePath = string.Format(format,
                 this.LogPath, logTime.Year, logTime.Month,
-                logTime.Day, logTime.Hour, logTime.Minute);
+                logTime.Day, logTime.Hour, logTime.Minute, logTime.Second);
             FileInfo LogFile = new FileInfo(filePath);
             using (StreamWriter w = LogFile.CreateText())
             {

@@ -130,16 +130,20 @@ namespace renriren.StatusBarModel {
 			tempWidth = tempBarWidth - 4;
 			tempY = sbdevent.Bounds.Y + 2;
 			tempHeight = sbdevent.Bounds.Height - 4;
-			sbdevent.Graphics.DrawRectangle(new Pen(Color.Black), tempX + 2, tempY, tempWidth, tempHeight);
-			// A Value above Maximum is shown as full. With Value 50 and Maximum 200 the fraction
-			// is 0.25, which fills 50 px of a 200 px bar.
+			Pen penTemp = new Pen(Color.Black);
+			sbdevent.Graphics.DrawRectangle(penTemp, tempX + 2, tempY, tempWidth, tempHeight);
+			penTemp.Dispose();
+			// A Value above Maximum is shown as full. With Minimum 0, Value 50 and Maximum 200 the
+			// fraction is 0.25, which fills a quarter of the outline.
 			tempValue = Math.Min(panelStores.m_Value, panelStores.m_Maximum);
-			float tempPercent = (float)tempValue / (float)panelStores.m_Maximum;
+			float tempPercent = (float)(tempValue - panelStores.m_Minimum) / (float)(panelStores.m_Maximum - panelStores.m_Minimum);
 
-			int tempdw = (int)(tempPercent * (float)tempBarWidth);
+			int tempdw = (int)(tempPercent * (float)tempWidth);
 			Rectangle rectTemp = new Rectangle(tempX + 2, tempY, tempdw, tempHeight);
 			SolidBrush brushTemp = new SolidBrush(Color.Red);
-			sbdevent.Graphics.FillRegion (brushTemp, new Region(rectTemp));
+			Region regionTemp = new Region(rectTemp);
+			sbdevent.Graphics.FillRegion (brushTemp, regionTemp);
+			regionTemp.Dispose();
 			brushTemp.Dispose();
 
 			Brush bs = new SolidBrush(tempStatusBar.ForeColor);
@@ -160,6 +164,8 @@ namespace renriren.StatusBarModel {
 			tempPosX = (int)((tempWidth - sizef.Width)/2) + tempX + 2;
 			tempPosY = (int)((tempHeight - sizef.Height)/2) + tempY;
 			sbdevent.Graphics.DrawString(tempStr, font, bs, tempPosX, tempPosY);
+			font.Dispose();
+			bs.Dispose();
 		}
 }
 }
