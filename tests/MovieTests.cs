@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -15,51 +14,42 @@ namespace GraphicDisplay.Tests
 			string folder = NewFolder();
 			string movie = Path.Combine(folder, "test.avi");
 			Run("ffmpeg", "-v error -f lavfi -i testsrc=duration=3:size=320x240:rate=10 \"" + movie + "\"");
-			string oldFolder = Environment.CurrentDirectory;
-			Environment.CurrentDirectory = folder;
-			try
+			using (Form form = new Form())
 			{
-				using (Form form = new Form())
-				{
-					Panel host = new Panel();
-					ucMovieDE panel = new ucMovieDE();
-					host.Controls.Add(panel);
-					form.Controls.Add(host);
-					DisplayElementMovie element = new DisplayElementMovie();
-					element.Delay = 500;
-					element.ImageFileName = movie;
-					element.EditDisplay();
+				Panel host = new Panel();
+				ucMovieDE panel = new ucMovieDE();
+				host.Controls.Add(panel);
+				form.Controls.Add(host);
+				DisplayElementMovie element = new DisplayElementMovie();
+				element.Delay = 500;
+				element.ImageFileName = movie;
+				element.EditDisplay();
 
-					Assert.Equal("6", Field<TextBox>(panel, "tbFrameCnt").Text);
-					byte[] stream = new byte[400000];
-					int len = 0;
-					element.GetByteStream(stream, 0, ref len);
-					int frame = 6 + 128 * 96 * 2 + 3;
-					Assert.Equal(6 * frame, len);
-					for (int i = 0; i < 6; i++)
-						Assert.Equal(new byte[] { 0x49, 0, 0, 128, 96, 16 }, stream.Skip(i * frame).Take(6).ToArray());
-					// the frames are taken at different times of the movie
-					Assert.NotEqual(stream.Skip(6).Take(frame - 9), stream.Skip(5 * frame + 6).Take(frame - 9));
+				Assert.Equal("6", Field<TextBox>(panel, "tbFrameCnt").Text);
+				byte[] stream = new byte[400000];
+				int len = 0;
+				element.GetByteStream(stream, 0, ref len);
+				int frame = 6 + 128 * 96 * 2 + 3;
+				Assert.Equal(6 * frame, len);
+				for (int i = 0; i < 6; i++)
+					Assert.Equal(new byte[] { 0x49, 0, 0, 128, 96, 16 }, stream.Skip(i * frame).Take(6).ToArray());
+				// the frames are taken at different times of the movie
+				Assert.NotEqual(stream.Skip(6).Take(frame - 9), stream.Skip(5 * frame + 6).Take(frame - 9));
 
-					// a clip shorter than a second gives a frame for each delay in it
-					string clip = Path.Combine(folder, "clip.avi");
-					Run("ffmpeg", "-v error -f lavfi -i testsrc=duration=0.5:size=320x240:rate=10 \"" + clip + "\"");
-					element.Delay = 250;
-					element.ImageFileName = clip;
-					element.LoadDynamicStores(true);
-					Assert.Equal(2, element.GetFrameCount());
+				// a clip shorter than a second gives a frame for each delay in it
+				string clip = Path.Combine(folder, "clip.avi");
+				Run("ffmpeg", "-v error -f lavfi -i testsrc=duration=0.5:size=320x240:rate=10 \"" + clip + "\"");
+				element.Delay = 250;
+				element.ImageFileName = clip;
+				element.LoadDynamicStores(true);
+				Assert.Equal(2, element.GetFrameCount());
 
-					element.ImageFileName = movie + ".txt";
-					File.WriteAllText(element.ImageFileName, "no movie");
-					element.LoadDynamicStores(true);
-					Assert.Equal("", element.ImageFileName);
-					Assert.Equal(0, element.GetFrameCount());
-					panel.ClearLastDisplay();
-				}
-			}
-			finally
-			{
-				Environment.CurrentDirectory = oldFolder;
+				element.ImageFileName = movie + ".txt";
+				File.WriteAllText(element.ImageFileName, "no movie");
+				element.LoadDynamicStores(true);
+				Assert.Equal("", element.ImageFileName);
+				Assert.Equal(0, element.GetFrameCount());
+				panel.ClearLastDisplay();
 			}
 		}
 	}
