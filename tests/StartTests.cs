@@ -163,7 +163,7 @@ namespace GraphicDisplay.Tests
 				try
 				{
 					Assert.True(Pump(() => main.sbpDeviceStatus.Text == "COM1 : Connection Established"));
-					Assert.True(port.ShowDiagnosicForm);
+					Assert.True(port.ShowDiagnosticForm);
 					Assert.True(port.EnableSimulationResponse);
 
 					device.Clear();

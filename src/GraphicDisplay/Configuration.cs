@@ -7,10 +7,10 @@ namespace GraphicDisplay
 	public class Configuration: renriren.Configuration.ConfigurationImp
 	{
 		private readonly string ApplConfigSection = "ApplConfig";
-		private readonly string XLM_AdvancedEditing = "AdvancedEditing";
-		private readonly string XLM_MemorySize = "MemorySize";
-		private readonly string XLM_DisplayMapAddrInHex = "DisplayMapAddrInHex";
-		private readonly string XLM_DisplayResolution = "DisplayResolution";
+		private readonly string XML_AdvancedEditing = "AdvancedEditing";
+		private readonly string XML_MemorySize = "MemorySize";
+		private readonly string XML_DisplayMapAddrInHex = "DisplayMapAddrInHex";
+		private readonly string XML_DisplayResolution = "DisplayResolution";
 
 		/// <summary>
 		/// Singleton class
@@ -99,17 +99,17 @@ namespace GraphicDisplay
 
 		public override void Load(AMS.Profile.Profile profile)
 		{
-			fAdvancedEditing = GetParameter(profile, ApplConfigSection, XLM_AdvancedEditing, false);
+			fAdvancedEditing = GetParameter(profile, ApplConfigSection, XML_AdvancedEditing, false);
 			// The current value is the default, so a missing entry keeps whatever was set before
 			// Load.
-			MemorySizeInMegs = GetParameter(profile, ApplConfigSection, XLM_MemorySize, MemorySizeInMegs);
-			fDisplayMapAddrInHex = GetParameter(profile, ApplConfigSection, XLM_DisplayMapAddrInHex, false);
+			MemorySizeInMegs = GetParameter(profile, ApplConfigSection, XML_MemorySize, MemorySizeInMegs);
+			fDisplayMapAddrInHex = GetParameter(profile, ApplConfigSection, XML_DisplayMapAddrInHex, false);
 
-			fAdvancedEditing = GetParameter(profile, ApplConfigSection, XLM_AdvancedEditing, false);
+			fAdvancedEditing = GetParameter(profile, ApplConfigSection, XML_AdvancedEditing, false);
 
 			// The resolution is stored by enum name, for example "Res96x64". An unknown name falls
 			// back to 128x128, and going through the property also resets the size.
-			string resolution = profile.GetValue(ApplConfigSection, XLM_DisplayResolution, DisplayResolution.Res128x128.ToString());
+			string resolution = profile.GetValue(ApplConfigSection, XML_DisplayResolution, DisplayResolution.Res128x128.ToString());
 			try
 			{
 				DisResolution = (DisplayResolution)Enum.Parse(typeof(DisplayResolution), resolution);
@@ -124,10 +124,10 @@ namespace GraphicDisplay
 
 		public override void Save(AMS.Profile.Profile profile)
 		{
-			SetValue(profile, ApplConfigSection, XLM_AdvancedEditing, fAdvancedEditing.ToString());
-			SetValue(profile, ApplConfigSection, XLM_MemorySize, fMemorySizeInMegs.ToString());
-			SetValue(profile, ApplConfigSection, XLM_DisplayMapAddrInHex, fDisplayMapAddrInHex.ToString());
-			SetValue(profile, ApplConfigSection, XLM_DisplayResolution, fDisResolution.ToString());
+			SetValue(profile, ApplConfigSection, XML_AdvancedEditing, fAdvancedEditing.ToString());
+			SetValue(profile, ApplConfigSection, XML_MemorySize, fMemorySizeInMegs.ToString());
+			SetValue(profile, ApplConfigSection, XML_DisplayMapAddrInHex, fDisplayMapAddrInHex.ToString());
+			SetValue(profile, ApplConfigSection, XML_DisplayResolution, fDisResolution.ToString());
 
 			// PortConfig must be assigned before Save or Load, or this throws
 			// NullReferenceException.

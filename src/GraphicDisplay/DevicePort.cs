@@ -145,7 +145,7 @@ namespace GraphicDisplay
 
         }
 
-        public bool ShowDiagnosicForm
+        public bool ShowDiagnosticForm
         {
             get { return DiagForm.Visible ; }
             set { DiagForm.Visible = value; }

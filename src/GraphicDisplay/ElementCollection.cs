@@ -484,13 +484,13 @@ namespace GraphicDisplay
 			int Seq = de.Sequence++;
 			for( int t = 0 ; t < ElementList.Count ; t++ )
 			{				
-				DisplayElement olddish = (DisplayElement)ElementList.GetByIndex( t );
-				if( olddish.Sequence > Seq )
+				DisplayElement other = (DisplayElement)ElementList.GetByIndex( t );
+				if( other.Sequence > Seq )
 				{
-					olddish.Sequence++;
+					other.Sequence++;
 					// Shifted elements must rewrite their rows so the grid and the saved file show
 					// the new sequence numbers.
-					olddish.FillRowFromDisplayElement();
+					other.FillRowFromDisplayElement();
 				}
 			}
 	

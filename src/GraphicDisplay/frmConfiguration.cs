@@ -256,7 +256,7 @@ namespace GraphicDisplay
 		/// Writes the form back into config and reopens an already open port only if the port
 		/// settings were edited. The profile is saved even if copying the values failed.
 		/// </summary>
-		private void UpdateConfigration()
+		private void UpdateConfiguration()
 		{
 			//Update Configuration
             bool change = ucPortConfig.IsChanged(); //Use Dirty flag from user Control from manual input changes so ComboBox's don'y generate event upon load
@@ -287,7 +287,7 @@ namespace GraphicDisplay
 
 		private void btnSave_Click(object sender, System.EventArgs e)
 		{
-			UpdateConfigration();
+			UpdateConfiguration();
 			Close();
 		}
 

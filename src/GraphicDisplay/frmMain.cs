@@ -82,15 +82,15 @@ namespace GraphicDisplay
 			{
 				foreach(string str in runParameters)
 				{
-					string [] meteric = str.Split('=');
-					if (meteric.Length == 2)
+					string [] keyValue = str.Split('=');
+					if (keyValue.Length == 2)
 					{
-						if (meteric[0].Equals("DIAG"))
+						if (keyValue[0].Equals("DIAG"))
 						{
 							try
 							{
 								DisplayDiagform = true;
-								if (meteric[1].Equals("RESP"))
+								if (keyValue[1].Equals("RESP"))
 									EnableSimulatedResponse = true;
 							}
 							catch{}
@@ -571,7 +571,7 @@ namespace GraphicDisplay
 
             devicePort.OnLineStatus += new StringFunctionHandler(DisplayDeviceStatus);
             devicePort.OnPortProgress += new ProcessFunctionHandler(DisplayProgress);
-            devicePort.ShowDiagnosicForm = DisplayDiagform;
+            devicePort.ShowDiagnosticForm = DisplayDiagform;
             devicePort.EnableSimulationResponse = this.EnableSimulatedResponse;
 
             // The port is opened only after the status and progress handlers are attached, so the

@@ -20,7 +20,7 @@ namespace GraphicDisplay
 		private System.Windows.Forms.Label lblFrameCnt;
 		private System.Windows.Forms.TextBox tbFrameCnt;
 		private System.Windows.Forms.Panel pnlColorQuality;
-		private System.Windows.Forms.Label lbColourQuantity;
+		private System.Windows.Forms.Label lblColourQuality;
 		private System.Windows.Forms.RadioButton rbPixel8;
 		private System.Windows.Forms.RadioButton rbPixel16;
 		private System.Windows.Forms.Label label3;
@@ -70,7 +70,7 @@ namespace GraphicDisplay
 			this.lblImageName = new System.Windows.Forms.Label();
 			this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
 			this.pnlColorQuality = new System.Windows.Forms.Panel();
-			this.lbColourQuantity = new System.Windows.Forms.Label();
+			this.lblColourQuality = new System.Windows.Forms.Label();
 			this.rbPixel8 = new System.Windows.Forms.RadioButton();
 			this.rbPixel16 = new System.Windows.Forms.RadioButton();
 			this.label3 = new System.Windows.Forms.Label();
@@ -148,7 +148,7 @@ namespace GraphicDisplay
 			// 
 			// pnlColorQuality
 			// 
-			this.pnlColorQuality.Controls.Add(this.lbColourQuantity);
+			this.pnlColorQuality.Controls.Add(this.lblColourQuality);
 			this.pnlColorQuality.Controls.Add(this.rbPixel8);
 			this.pnlColorQuality.Controls.Add(this.rbPixel16);
 			this.pnlColorQuality.Location = new System.Drawing.Point(160, 16);
@@ -156,13 +156,13 @@ namespace GraphicDisplay
 			this.pnlColorQuality.Size = new System.Drawing.Size(256, 24);
 			this.pnlColorQuality.TabIndex = 44;
 			// 
-			// lbColourQuantity
+			// lblColourQuality
 			// 
-			this.lbColourQuantity.Location = new System.Drawing.Point(0, 0);
-			this.lbColourQuantity.Name = "lbColourQuantity";
-			this.lbColourQuantity.TabIndex = 3;
-			this.lbColourQuantity.Text = "Colour Quality";
-			this.lbColourQuantity.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.lblColourQuality.Location = new System.Drawing.Point(0, 0);
+			this.lblColourQuality.Name = "lblColourQuality";
+			this.lblColourQuality.TabIndex = 3;
+			this.lblColourQuality.Text = "Colour Quality";
+			this.lblColourQuality.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// rbPixel8
 			// 

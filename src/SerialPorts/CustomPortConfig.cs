@@ -14,11 +14,11 @@ namespace SerialPorts
         #region Variable Declarations
         readonly string fSectionName;
         protected readonly CustomPort fPort = null;
-        readonly string XLMParam_PortNr = "PortNo";
-        readonly string XLMParam_Baud = "Baud";
-        readonly string XLMParam_DataBits = "DataBits";
-        readonly string XLMParam_Parity = "Parity";
-        readonly string XLMParam_StopBits = "StopBits";
+        readonly string XMLParam_PortNr = "PortNo";
+        readonly string XMLParam_Baud = "Baud";
+        readonly string XMLParam_DataBits = "DataBits";
+        readonly string XMLParam_Parity = "Parity";
+        readonly string XMLParam_StopBits = "StopBits";
         protected int fComPortNr = 1;
         protected LineSpeed fBaudRate = LineSpeed.Baud_9600;
         protected ByteSize fBits = ByteSize.Eight;
@@ -114,43 +114,43 @@ namespace SerialPorts
         /// </summary>
         public override void Load(AMS.Profile.Profile profile)
         {
-            fComPortNr = GetParameter(profile, fSectionName, XLMParam_PortNr, (int)1);
+            fComPortNr = GetParameter(profile, fSectionName, XMLParam_PortNr, (int)1);
             string reply;
             try
             {
-                reply = GetParameter(profile, fSectionName, XLMParam_Baud, fBaudRate.ToString());
+                reply = GetParameter(profile, fSectionName, XMLParam_Baud, fBaudRate.ToString());
                 fBaudRate = (LineSpeed)System.Enum.Parse(typeof(LineSpeed), reply);
             }
             catch (Exception ex)
             {
-                ApplicationLogger.Warning(this, fSectionName + "." + XLMParam_Baud, "Error in reading parameter, default assigned", ex);
+                ApplicationLogger.Warning(this, fSectionName + "." + XMLParam_Baud, "Error in reading parameter, default assigned", ex);
             }
             try
             {
-                reply = GetParameter(profile, fSectionName, XLMParam_DataBits, fBits.ToString());
+                reply = GetParameter(profile, fSectionName, XMLParam_DataBits, fBits.ToString());
                 fBits = (ByteSize)System.Enum.Parse(typeof(ByteSize), reply);
             }
             catch (Exception ex)
             {
-                ApplicationLogger.Warning(this, fSectionName + "." + XLMParam_DataBits, "Error in reading parameter, default assigned", ex);
+                ApplicationLogger.Warning(this, fSectionName + "." + XMLParam_DataBits, "Error in reading parameter, default assigned", ex);
             }
             try
             {
-                reply = GetParameter(profile, fSectionName, XLMParam_Parity, fParity.ToString());
+                reply = GetParameter(profile, fSectionName, XMLParam_Parity, fParity.ToString());
                 fParity = (Parity)System.Enum.Parse(typeof(Parity), reply);
             }
             catch (Exception ex)
             {
-                ApplicationLogger.Warning(this, fSectionName + "." + XLMParam_Parity, "Error in reading parameter, default assigned", ex);
+                ApplicationLogger.Warning(this, fSectionName + "." + XMLParam_Parity, "Error in reading parameter, default assigned", ex);
             }
             try
             {
-                reply = GetParameter(profile, fSectionName, XLMParam_StopBits, fStopBits.ToString());
+                reply = GetParameter(profile, fSectionName, XMLParam_StopBits, fStopBits.ToString());
                 fStopBits = (StopBits)System.Enum.Parse(typeof(StopBits), reply);
             }
             catch (Exception ex)
             {
-                ApplicationLogger.Warning(this, fSectionName + "." + XLMParam_StopBits, "Error in reading parameter, default assigned", ex);
+                ApplicationLogger.Warning(this, fSectionName + "." + XMLParam_StopBits, "Error in reading parameter, default assigned", ex);
             }
         }
         /// <summary>
@@ -158,11 +158,11 @@ namespace SerialPorts
         /// </summary>
         public override void Save(AMS.Profile.Profile profile)
         {
-            SetValue(profile, fSectionName, XLMParam_PortNr, fComPortNr.ToString());
-            SetValue(profile, fSectionName, XLMParam_Baud, fBaudRate.ToString());
-            SetValue(profile, fSectionName, XLMParam_DataBits, fBits.ToString());
-            SetValue(profile, fSectionName, XLMParam_Parity, fParity.ToString());
-            SetValue(profile, fSectionName, XLMParam_StopBits, fStopBits.ToString());
+            SetValue(profile, fSectionName, XMLParam_PortNr, fComPortNr.ToString());
+            SetValue(profile, fSectionName, XMLParam_Baud, fBaudRate.ToString());
+            SetValue(profile, fSectionName, XMLParam_DataBits, fBits.ToString());
+            SetValue(profile, fSectionName, XMLParam_Parity, fParity.ToString());
+            SetValue(profile, fSectionName, XMLParam_StopBits, fStopBits.ToString());
         }
     }
 }

@@ -69,14 +69,14 @@ namespace renriren.Common
         {
             string[] files = Directory.GetFiles(LogPath, "Log*.txt");
             if (files.Length == 0) return GetNewLogFile();
-            DateTime oldest = File.GetCreationTime(files[0]);
+            DateTime newest = File.GetCreationTime(files[0]);
             string fileName = files[0];
             for (int i = 1; i < files.Length; i++)
             {
                 DateTime ctime = File.GetCreationTime(files[i]);
-                if (ctime.Ticks > oldest.Ticks)
+                if (ctime.Ticks > newest.Ticks)
                 {
-                    oldest = new DateTime(ctime.Ticks);
+                    newest = new DateTime(ctime.Ticks);
                     fileName = files[i];
                 }
             }

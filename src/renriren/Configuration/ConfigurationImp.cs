@@ -40,17 +40,17 @@ namespace renriren.Configuration
 		/// <summary>
 		/// A missing value gives defVal. A read error is logged as a warning and also gives defVal.
 		/// </summary>
-		protected string GetParameter(AMS.Profile.Profile profile, string Section, string XLMParam, string defVal)
+		protected string GetParameter(AMS.Profile.Profile profile, string Section, string XMLParam, string defVal)
 		{
 			string parmVal;
 			try
 			{
-				parmVal = (string)profile.GetValue(Section, XLMParam);
+				parmVal = (string)profile.GetValue(Section, XMLParam);
 				if(parmVal == null) parmVal = defVal;
 			}
 			catch(Exception e)
 			{
-                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XLMParam, "Error in reading parameter, default assigned", e);
+                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XMLParam, "Error in reading parameter, default assigned", e);
                 parmVal = defVal;
 			}
 			return parmVal;
@@ -60,16 +60,16 @@ namespace renriren.Configuration
 		/// A missing value makes bool.Parse throw, so it is logged as a warning like any other bad
 		/// value before defVal is returned.
 		/// </summary>
-		protected bool GetParameter(AMS.Profile.Profile profile, string Section, string XLMParam, bool defVal)
+		protected bool GetParameter(AMS.Profile.Profile profile, string Section, string XMLParam, bool defVal)
 		{
 			try
 			{
-				string parmVal = (string)profile.GetValue(Section, XLMParam);
+				string parmVal = (string)profile.GetValue(Section, XMLParam);
 				return (bool.Parse(parmVal)) ;
 			}
 			catch(Exception e)
 			{
-                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XLMParam, "Error in reading parameter, default assigned", e);
+                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XMLParam, "Error in reading parameter, default assigned", e);
             }
 			return defVal;
 		}
@@ -78,16 +78,16 @@ namespace renriren.Configuration
 		/// A value that is not an integer in the current culture, for example "1.5", falls back to
 		/// defVal after a warning.
 		/// </summary>
-		protected int GetParameter(AMS.Profile.Profile profile, string Section, string XLMParam, int defVal)
+		protected int GetParameter(AMS.Profile.Profile profile, string Section, string XMLParam, int defVal)
 		{
 			try
 			{
-				string parmVal = (string)profile.GetValue(Section, XLMParam);
+				string parmVal = (string)profile.GetValue(Section, XMLParam);
 				return int.Parse(parmVal);
 			}
 			catch(Exception e)
 			{
-                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XLMParam, "Error in reading parameter, default assigned", e);
+                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XMLParam, "Error in reading parameter, default assigned", e);
             }
 			return defVal;
 		}
@@ -96,30 +96,30 @@ namespace renriren.Configuration
 		/// TimeSpan and DateTime text is parsed with the current culture, so a profile written
 		/// under a different culture may fall back to the default.
 		/// </summary>
-		protected TimeSpan GetParameter(AMS.Profile.Profile profile, string Section, string XLMParam, TimeSpan defVal)
+		protected TimeSpan GetParameter(AMS.Profile.Profile profile, string Section, string XMLParam, TimeSpan defVal)
 		{
 			try
 			{
-				string parmVal = (string)profile.GetValue(Section, XLMParam);
+				string parmVal = (string)profile.GetValue(Section, XMLParam);
 				return TimeSpan.Parse(parmVal);
 			}
 			catch(Exception e)
 			{
-                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XLMParam, "Error in reading parameter, default assigned", e);
+                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XMLParam, "Error in reading parameter, default assigned", e);
 			}
 			return defVal;
 		}
 
-		protected DateTime GetParameter(AMS.Profile.Profile profile, string Section, string XLMParam, DateTime defVal)
+		protected DateTime GetParameter(AMS.Profile.Profile profile, string Section, string XMLParam, DateTime defVal)
 		{
 			try
 			{
-				string parmVal = (string)profile.GetValue(Section, XLMParam);
+				string parmVal = (string)profile.GetValue(Section, XMLParam);
 				return DateTime.Parse(parmVal);
 			}
 			catch(Exception e)
 			{
-                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XLMParam, "Error in reading parameter, default assigned", e);
+                renriren.Common.ApplicationLogger.Warning(this, Section + "." + XMLParam, "Error in reading parameter, default assigned", e);
 			}
 			return defVal;
 		}
@@ -128,9 +128,9 @@ namespace renriren.Configuration
 		/// Stores text as given. Typed values are written with ToString and read back by the
 		/// GetParameter overloads.
 		/// </summary>
-		protected void SetValue(AMS.Profile.Profile profile, string Section, string XLMParam, string value)
+		protected void SetValue(AMS.Profile.Profile profile, string Section, string XMLParam, string value)
 		{
-			profile.SetValue(Section, XLMParam, value);
+			profile.SetValue(Section, XMLParam, value);
 		}
 	}
 }
