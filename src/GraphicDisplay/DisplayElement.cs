@@ -128,8 +128,7 @@ namespace GraphicDisplay
 
 		public static string GetElementType( System.Data.DataRow dr )
 		{
-			object Temp = dr["type"];
-			return Temp.ToString();
+			return dr["type"].ToString();
 		}	
 
 		public System.Data.DataRow CreateRow( System.Data.DataTable table )
@@ -242,8 +241,7 @@ namespace GraphicDisplay
 			// 4 bytes required for frames + delay( if used )
 			// we need to reserve enough room in the bitmap store to play the largest single element plus all additional codes - e.g. delay, clear...
 		    
-			int size = fMemoryUsageSize;
-			return (int)ElementSizeWithDelay( (int)size );
+			return ElementSizeWithDelay( fMemoryUsageSize );
 		}
 	}
 
@@ -307,8 +305,7 @@ namespace GraphicDisplay
 
 		public override void EditDisplay()
 		{
-			ucTextElementEdit tee = ucTextElementEdit.Instance;
-			tee.Display( this );
+			ucTextElementEdit.Instance.Display( this );
 		}
 
 
@@ -544,7 +541,6 @@ namespace GraphicDisplay
 
 		public override void EditDisplay()
 		{
-			ucStillImageDE sie = ucStillImageDE.Instance ;
 			ucStillImageDE.Instance.Display( this );
 		}
 
@@ -670,8 +666,7 @@ namespace GraphicDisplay
 
 		public override void EditDisplay()
 		{
-			ucMovieDE md = ucMovieDE.Instance;
-			md.Display( this );
+			ucMovieDE.Instance.Display( this );
 		}
 
 		public override void LoadDynamicStores( System.Boolean ForScreenDisplay )
@@ -758,7 +753,7 @@ namespace GraphicDisplay
 				System.IO.File.Delete( fFileName );
 
 				// Frames are always grabbed at 320x240 and resized later by ResizeImage.
-				MediaDet.WriteBitmapBits( (double)time , 320 , 240 , fFileName );
+				MediaDet.WriteBitmapBits( time , 320 , 240 , fFileName );
 				using( System.Drawing.Image frame = System.Drawing.Image.FromFile( fFileName ) )
 					return new System.Drawing.Bitmap( frame );
 			}

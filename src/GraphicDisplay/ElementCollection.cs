@@ -34,8 +34,7 @@ namespace GraphicDisplay
 		{ 
 			get
 			{
-				object obj = base[ Ref ];
-				return obj as DisplayElement;
+				return base[ Ref ] as DisplayElement;
 			}
 		}
 
@@ -53,8 +52,7 @@ namespace GraphicDisplay
 			get
 			{
 				int Ref = ElementStorage.GetRefFromRow( row );
-				DisplayElement ed = this[ Ref.ToString() ];
-				return ed;
+				return this[ Ref.ToString() ];
 			}
 
 		}
@@ -73,8 +71,7 @@ namespace GraphicDisplay
 		/// </summary>
 		public static int GetRefFromRow( DataRow dr )
 		{
-			short shortval = (short) dr["ID"];
-			return shortval;
+			return (short) dr["ID"];
 		}
 
 		/// <summary>
@@ -333,7 +330,6 @@ namespace GraphicDisplay
 			// Each column style is added to the table style inside InitialiseColumnStyle, so the
 			// header and width set afterwards still apply.
 			DataGridTextBoxColumn col = new DataGridTextBoxColumn();
-			col = new DataGridTextBoxColumn();
 			InitialiseColumnStyle( col , tablestyle , table.Columns["LoopDisplay"] ); 
 			col.HeaderText = "Loop";
 			col.Width = 60;

@@ -35,7 +35,7 @@ namespace GraphicDisplay
 		    // Text frame layout: command, column, row, font size, 16-bit colour, the text one byte
 		    // per character, then a zero terminator. Length is 7 plus the text length, so "Hi"
 		    // gives 9 bytes.
-		    buf[i++] = (Command);
+		    buf[i++] = Command;
 		    buf[i++] = Column;
 		    buf[i++] = Row;
 		    buf[i++] = FontSize;
@@ -123,8 +123,7 @@ namespace GraphicDisplay
 	    {
 		    int i = start;
 		    buf[i++] = Command;
-		    ushort tmpPage = (ushort)PageNumber;
-		    ByteArrayManager.CopyShorttoByteArray(buf, i, tmpPage);
+		    ByteArrayManager.CopyShorttoByteArray(buf, i, PageNumber);
 		    i += 2;
 
 		    for (int j = 0; j < BufLen; j++, i++)
@@ -192,7 +191,7 @@ namespace GraphicDisplay
         public ImageCodeItem(DisplayElementImage _element)
             : base(0x49 /*or 'I'*/, 10, "Image")
         {
-            X = (byte)(_element.Location.X );
+            X = (byte)_element.Location.X;
             Y = (byte)_element.Location.Y;
             pixelQuality = _element.pixelQuality;
             element = _element;
@@ -280,15 +279,13 @@ namespace GraphicDisplay
 
             buf[istart++] = Command;
 
-            Bitmap tmpImg = image;
-
             // Rounds width down to a multiple of 4, e.g. 103 becomes 100, before clamping to the
             // configured maximum.
-            int width = tmpImg.Width & 0xFFFC;  //W should be a multiple of 4 
+            int width = image.Width & 0xFFFC;  //W should be a multiple of 4 
 
             width = Math.Min(width, Configuration.Instance.MaxWidth);
 
-            int height = Math.Min(tmpImg.Height, Configuration.Instance.MaxHeight);
+            int height = Math.Min(image.Height, Configuration.Instance.MaxHeight);
 
             // X is also forced to a multiple of 4 by clearing its two low bits, e.g. 7 becomes 4.
             buf[istart++] = (byte)(this.X & 0xFC);
@@ -304,12 +301,12 @@ namespace GraphicDisplay
             {
                 for (int i = 0; i < width; i++)
                 {
-                    Color cl = tmpImg.GetPixel(i, j);
+                    Color cl = image.GetPixel(i, j);
                     switch (pixelQuality)
                     {
                         case DisplayElementImage.PixelQuality.Pixel8:
                             {
-                                byte colour = (byte)translateColour8(cl);
+                                byte colour = translateColour8(cl);
                                 buf[istart++] = colour;
                                 break;
                             }

@@ -186,8 +186,7 @@ namespace GraphicDisplay
 		{
 			int tstart = start;
 			
-			// Writes the command byte literally rather than Command; the two are the same value.
-			buf[tstart++] = 0x0d;
+			buf[tstart++] = Command;
 			buf[tstart++] = LoopCount;
 
 			len = tstart - start;

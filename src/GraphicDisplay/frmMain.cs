@@ -711,7 +711,7 @@ namespace GraphicDisplay
 				// Mono's DataGrid locks its current cell when its list goes from empty to one row
 				// while bound, so the grid is detached while the element is added.
 				dataGrid1.DataSource = null;
-				DisplayElement displayElement = elementStorage.CreateNewDisplayElement(ElementType);
+				elementStorage.CreateNewDisplayElement(ElementType);
 				DisplayCurrentElement();
 			}
 			catch (Exception ex)
@@ -990,7 +990,7 @@ namespace GraphicDisplay
 
 		private void btnAddImage_Click(object sender, System.EventArgs e)
 		{
-			CreateDisplayElement(DisplayElementStillImage.ElementType); ;
+			CreateDisplayElement(DisplayElementStillImage.ElementType);
 		}
 
 		private void btnAnimatedGIF_Click(object sender, System.EventArgs e)

@@ -406,17 +406,17 @@ namespace GraphicDisplay
         {
             // Maximum is set first so a larger new range is not rejected by the old upper bound
             // when Minimum or Value is set.
-            ud.Maximum = (decimal)max; // Set up the maximum first, so that it does not block
-            ud.Minimum = (decimal)min;
+            ud.Maximum = max; // Set up the maximum first, so that it does not block
+            ud.Minimum = min;
             try
             {
-                ud.Value = (decimal)value;
+                ud.Value = value;
             }
             catch 
             {
                 // A value outside min..max throws, and the control falls back to max; for example
                 // a sequence of 1200 in range 0..1000 shows 1000.
-                ud.Value = (decimal)max;
+                ud.Value = max;
             }
 
         }
@@ -467,7 +467,7 @@ namespace GraphicDisplay
             lblSequence.Visible = config.AdvancedEditing;
 
             lblMemoryLoc.Visible = config.AdvancedEditing;
-            lblMemoryLoc.Text = (config.DisplayMapAddrInHex) ? "Location (Hex)" : "Location (Dec)"; ;
+            lblMemoryLoc.Text = (config.DisplayMapAddrInHex) ? "Location (Hex)" : "Location (Dec)";
             tbMemoryLoc.Visible = config.AdvancedEditing;
         }
 

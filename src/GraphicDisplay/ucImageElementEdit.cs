@@ -295,7 +295,7 @@ namespace GraphicDisplay
 			base.SaveElementFromScreen();
 			// decimal.ToInt16 drops the fraction and throws OverflowException outside the Int16
 			// range.
-			elt.DisplayWidth			= (Int16)decimal.ToInt16(udWidth.Value);
+			elt.DisplayWidth			= decimal.ToInt16(udWidth.Value);
 			//	pixel size
 			elt.pixelQuality			= rbPixel16.Checked ? 
 				DisplayElementImage.PixelQuality.Pixel16 : 
@@ -462,16 +462,12 @@ namespace GraphicDisplay
 			//  Common part from base class
 			base.LoadElementToScreen();
 
-			Image			originalImage		= null;
 			//  Source image
-			originalImage			= elt.OriginalImage;
+			Image			originalImage		= elt.OriginalImage;
 			// The width range is reset only when an original image exists.
 			if (originalImage != null)
 			{
-				int		w			= originalImage.Width;
-				int		h			= originalImage.Height;
-				w						= config.MaxWidth;
-				UpdateUD(udWidth , 10,w	,elt.DisplayWidth);
+				UpdateUD(udWidth , 10,config.MaxWidth	,elt.DisplayWidth);
 			}
 			// A null image clears the picture box.
 			pnlOriginalImage.Image	= originalImage;

@@ -114,7 +114,7 @@ namespace SerialPorts
         /// </summary>
         public override void Load(AMS.Profile.Profile profile)
         {
-            fComPortNr = GetParameter(profile, fSectionName, XMLParam_PortNr, (int)1);
+            fComPortNr = GetParameter(profile, fSectionName, XMLParam_PortNr, 1);
             string reply;
             try
             {

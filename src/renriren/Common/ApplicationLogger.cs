@@ -235,8 +235,7 @@ namespace renriren.Common
                 fLogForm = new LogFrm();
                 fLogForm.Show();
             }
-            string msg = _msg;
-            fLogForm.AddLog(msg);
+            fLogForm.AddLog(_msg);
         }
     }
 }

@@ -76,7 +76,7 @@ namespace renriren.Common
                 DateTime ctime = File.GetCreationTime(files[i]);
                 if (ctime.Ticks > newest.Ticks)
                 {
-                    newest = new DateTime(ctime.Ticks);
+                    newest = ctime;
                     fileName = files[i];
                 }
             }
@@ -97,7 +97,7 @@ namespace renriren.Common
                 DateTime ctime = File.GetCreationTime(files[i]);
                 if (ctime.Ticks < oldest.Ticks)
                 {
-                    oldest = new DateTime(ctime.Ticks);
+                    oldest = ctime;
                     fileName = files[i];
                 }
             }
