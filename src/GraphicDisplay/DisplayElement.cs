@@ -677,9 +677,7 @@ namespace GraphicDisplay
 
 			// Reset before opening so a failed open leaves a zero length rather than the old one.
 			fStreamLength = 0;
-			if( fDisplayImage != null )
-				fDisplayImage.Dispose();
-			fDisplayImage = null;
+			base.UnLoadDynamicStores();
 
 			if( fImageFileName.Length > 0 )
 			{

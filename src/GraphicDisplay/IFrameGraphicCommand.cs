@@ -201,10 +201,8 @@ namespace GraphicDisplay
             Image displayImage = element.DisplayImage;
             if (displayImage != null)
             {
-                Bitmap tmp = new Bitmap (displayImage );
-                Width = (byte )(tmp.Width);
-                Height  = (byte)(tmp.Height );
-                tmp.Dispose();
+                Width = (byte)displayImage.Width;
+                Height = (byte)displayImage.Height;
                 displayImage.Dispose();
             }
         }
