@@ -31,6 +31,17 @@ namespace GraphicDisplay.Tests
 		/// <summary>
 		/// Answers the next message box with Cancel and returns its title.
 		/// </summary>
+		/// <summary>
+		/// Closes the program without the question about changes, and stops the port's timer.
+		/// </summary>
+		static void CloseMain(frmMain main)
+		{
+			ApplicationLogger.DisplayError = false;
+			Field<ElementStorage>(main, "elementStorage").AcceptChanges();
+			main.Close();
+			Field<Timer>(Field<DevicePort>(main, "devicePort"), "RXTimer").Stop();
+		}
+
 		static Func<string> CancelNextMessageBox()
 		{
 			string title = null;
@@ -63,7 +74,8 @@ namespace GraphicDisplay.Tests
 				text = (DisplayElementText)storage.CreateNewDisplayElement(DisplayElementText.ElementType);
 				text.Text = new string('x', 500000);
 				Invoke(main, "UpdateMemoryStatusTimer_Tick", null, null);
-				renriren.StatusBarModel.ProgressPanelStores bar = Field<renriren.StatusBarModel.ProgressPanel>(main, "sbpDeviceProgress").panelStores;
+				renriren.StatusBarModel.ProgressPanel progress = Field<renriren.StatusBarModel.ProgressPanel>(main, "sbpDeviceProgress");
+				renriren.StatusBarModel.ProgressPanelStores bar = progress.panelStores;
 				Assert.Equal("Memory Usage (1Mb)", bar.Text);
 				Assert.Equal(500006, bar.Value);
 				Assert.Equal(1000000, bar.Maximum);
@@ -74,7 +86,7 @@ namespace GraphicDisplay.Tests
 				using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(250, 20))
 				{
 					using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image))
-						Invoke(Field<renriren.StatusBarModel.ProgressPanel>(main, "sbpDeviceProgress"), "DrawItem", Field<StatusBar>(main, "statusBar"),
+						Invoke(progress, "DrawItem", Field<StatusBar>(main, "statusBar"),
 							new StatusBarDrawItemEventArgs(g, main.Font, new System.Drawing.Rectangle(0, 0, 250, 20), 0, DrawItemState.None, null));
 					Assert.NotEqual(System.Drawing.Color.Red.ToArgb(), image.GetPixel(140, 10).ToArgb());
 				}
@@ -91,13 +103,10 @@ namespace GraphicDisplay.Tests
 			}
 			finally
 			{
-				ApplicationLogger.DisplayError = false;
 				// the edit panel would show the long text
 				if (text != null)
 					text.Text = "";
-				storage.AcceptChanges();
-				main.Close();
-				Field<Timer>(Field<DevicePort>(main, "devicePort"), "RXTimer").Stop();
+				CloseMain(main);
 			}
 		}
 
@@ -139,10 +148,7 @@ namespace GraphicDisplay.Tests
 			}
 			finally
 			{
-				ApplicationLogger.DisplayError = false;
-				storage.AcceptChanges();
-				main.Close();
-				Field<Timer>(Field<DevicePort>(main, "devicePort"), "RXTimer").Stop();
+				CloseMain(main);
 				DeleteProfile();
 			}
 		}
@@ -211,9 +217,7 @@ namespace GraphicDisplay.Tests
 				}
 				finally
 				{
-					Field<ElementStorage>(main, "elementStorage").AcceptChanges();
-					main.Close();
-					Field<Timer>(port, "RXTimer").Stop();
+					CloseMain(main);
 					DeleteProfile();
 				}
 			}
